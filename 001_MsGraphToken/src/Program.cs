@@ -38,8 +38,11 @@ namespace MsGraphToken {
         private static async Task<AuthenticationResult> GetTokenInteractivly(bool forceLogin) {
             string[] scopes = { "calendars.readwrite" };
 
+            var authority = Environment.GetEnvironmentVariable("MSGRAPHTOKEN_AUTHORITY");
             var app = PublicClientApplicationBuilder
                 .Create("YOUR_CLIENT_ID")
+                .WithAuthority(authority ?? "https://login.microsoftonline.com/common")
+                .WithInstanceDiscovery(authority == null)
                 .WithDefaultRedirectUri()
                 .Build();
 

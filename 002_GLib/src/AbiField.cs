@@ -1,0 +1,7 @@
+namespace GLib {
+	/// <summary>
+	/// One field of an AbiStruct layout.
+	/// </summary>
+	public class AbiField {
+	}
+}
