@@ -1,9 +1,10 @@
 #!/usr/bin/env python3
 # Stand-in for Microsoft's sign-in service: the authorize and token endpoints under
 # /{tenant}/oauth2/v2.0/, served over HTTPS on 127.0.0.1 with a self-signed certificate made into
-# the folder given as argument. Prints its port once it listens; logs each request to stderr.
+# the folder given as argument. Answers in the form_post response mode that MSAL asks for.
+# Prints its port once it listens; logs each request to stderr.
 import base64, hashlib, html, http.server, json, secrets, ssl, subprocess, sys, time, uuid
-from urllib.parse import parse_qsl, urlencode, urlsplit
+from urllib.parse import parse_qsl, urlsplit
 
 codes = {}
 
@@ -41,11 +42,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
                 codes[answer["code"]] = (query["client_id"], query["redirect_uri"], query["scope"],
                                          query["code_challenge"], body["username"], url.path.split("/")[1])
             answer["state"] = query.get("state", "")
-            if query.get("response_mode") == "form_post":
-                return self.form(query["redirect_uri"], answer, "<script>document.forms[0].submit()</script>")
-            self.send_response(302)
-            self.send_header("Location", query["redirect_uri"] + "?" + urlencode(answer))
-            return self.end_headers()
+            return self.form(query["redirect_uri"], answer, "<script>document.forms[0].submit()</script>")
         if not url.path.endswith("/oauth2/v2.0/token"):
             return self.reply(404, "")
         client, redirect, scope, challenge, user, tenant = codes.pop(body.get("code"), (None,) * 6)
